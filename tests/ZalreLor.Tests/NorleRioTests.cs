@@ -1,0 +1,181 @@
+using System;
+using System.Collections;
+using System.Data;
+using System.IO;
+using NorleRio;
+using Xunit;
+
+namespace ZalreLor.Tests
+{
+    public class NorleRioTests
+    {
+        private readonly string folder = Dbf.NewFolder();
+
+        // As frmMain joins them: a SqlConn on the table's folder and a SqlStmt on it.
+        private SqlStmt Open(SqlConn conn)
+        {
+            conn.ConnectionData = "Provider=vfpoledb;Data Source=" + folder + ";Collating Sequence=general;";
+            return new SqlStmt(conn);
+        }
+
+        private void WriteCust()
+        {
+            Dbf.Write(folder, "cust", "name C 12, qty N 5, price N 8 2, paid L 1, since D 8",
+                new object[] { "Smith", 3, 12.5, true, new DateTime(2024, 3, 1) },
+                new object[] { "Jones", null, null, null, null });
+        }
+
+        [Fact]
+        public void QueryReadsRowsWithTypedFetches()
+        {
+            WriteCust();
+            SqlConn conn = new SqlConn();
+            SqlStmt stmt = Open(conn);
+            Assert.True(stmt.DoSQL("SELECT * FROM CUST"));
+            Assert.Equal("Smith", stmt.fetch("NAME"));
+            Assert.Equal(3, stmt.ifetch("qty"));
+            Assert.Equal(12.5, stmt.dfetch("price"));
+            Assert.True(stmt.tfetch("paid"));
+            Assert.Equal(new DateTime(2024, 3, 1), stmt.dtfetch("since"));
+            Assert.True(stmt.dbSkip());
+            Assert.Equal("Jones", stmt.fetch("name"));
+            Assert.True(stmt.IsNull("qty"));
+            Assert.Equal(0, stmt.dfetch("price"));
+            Assert.False(stmt.tfetch("paid"));
+            Assert.Equal(DateTime.MinValue, stmt.dtfetch("since"));
+            Assert.False(stmt.dbSkip());
+            conn.Close();
+        }
+
+        [Fact]
+        public void DbfTypesDeletedRowsAndNullFlags()
+        {
+            string path = Dbf.Write(folder, "kinds", "id I 4, weight B 8, cost Y 8, stamp T 8, ratio F 6 2, ok L 1, _NullFlags 0 1",
+                new object[] { 1, 1.0, 1m, DateTime.Now, 1, null, null },
+                new object[] { -7, 2.25, 12.3456m, new DateTime(2023, 12, 31, 23, 59, 58), -0.5, "?", null });
+            // The first record is marked deleted.
+            byte[] bytes = File.ReadAllBytes(path);
+            bytes[BitConverter.ToInt16(bytes, 8)] = (byte)'*';
+            File.WriteAllBytes(path, bytes);
+
+            SqlConn conn = new SqlConn();
+            SqlStmt stmt = Open(conn);
+            Assert.True(stmt.DoSQL("SELECT * FROM kinds"));
+            Assert.Equal(new[] { "id", "weight", "cost", "stamp", "ratio", "ok" }, stmt.rdrFields());
+            Assert.Equal("System.Int32 System.Double System.Decimal System.DateTime System.Decimal System.Boolean", string.Join(" ", stmt.rdrTypes()));
+            Assert.Equal(-7, stmt.ifetch("id"));
+            Assert.Equal(2.25, stmt.dfetch("weight"));
+            Assert.Equal(12.3456m, stmt.ofetch("cost"));
+            Assert.Equal(new DateTime(2023, 12, 31, 23, 59, 58), stmt.dtfetch("stamp"));
+            Assert.Equal(-0.5, stmt.dfetch("ratio"));
+            Assert.True(stmt.IsNull("ok"));
+            Assert.False(stmt.dbSkip());
+            conn.Close();
+        }
+
+        [Fact]
+        public void NamedParametersBindEveryPosition()
+        {
+            Dbf.Write(folder, "pairs", "a N 3, b N 3, name C 8",
+                new object[] { 1, 1, "Smith" },
+                new object[] { 1, 2, "Jones" },
+                new object[] { 2, 2, "Brown" });
+            SqlConn conn = new SqlConn();
+            SqlStmt stmt = Open(conn);
+
+            // A key that stands twice in the SQL.
+            stmt.Add("@ID", 2);
+            Assert.True(stmt.DoSQL("SELECT * FROM pairs WHERE a = @id AND b = @ID"), stmt.LastError);
+            Assert.Equal("Brown", stmt.fetch("name"));
+            Assert.False(stmt.dbSkip());
+
+            // @ID beside @IDS, text trimmed and ignoring case.
+            stmt.Add("@IDS", " JONES ");
+            stmt.Add("@ID", 1);
+            Assert.True(stmt.DoSQL("SELECT * FROM pairs WHERE name = @IDS AND a = @ID"), stmt.LastError);
+            Assert.Equal(2, stmt.ifetch("b"));
+            Assert.False(stmt.dbSkip());
+
+            // A key added without "@".
+            stmt.Add("ID", 1);
+            Assert.True(stmt.DoSQL("SELECT * FROM pairs WHERE b = @ID"), stmt.LastError);
+            Assert.Equal("Smith", stmt.fetch("name"));
+
+            Assert.True(stmt.DoSQL("SELECT * FROM pairs WHERE a = @A AND b = @B", new ArrayList { "@A", 1, "@B", 2 }), stmt.LastError);
+            Assert.Equal("Jones", stmt.fetch("name"));
+
+            // A "?" with no value.
+            Assert.False(stmt.DoSQL("SELECT * FROM pairs WHERE a = ?"));
+            Assert.NotEqual("", stmt.LastError);
+            conn.Close();
+        }
+
+        [Fact]
+        public void TableNamesAndColumns()
+        {
+            WriteCust();
+            Dbf.Write(folder, "store", "n_ame C 10");
+            File.WriteAllText(Path.Combine(folder, "notes.txt"), "not a table");
+            SqlConn conn = new SqlConn();
+            Open(conn);
+            Assert.True(conn.dbConnect());
+            string[] tables = conn.GetTableNames();
+            Array.Sort(tables);
+            Assert.Equal(new[] { "cust", "store" }, tables);
+            Assert.Equal(new[] { "name", "qty", "price", "paid", "since" }, conn.FieldList("[dbo].[CUST]"));
+            Assert.True(conn.FieldExist("cust", "SINCE"));
+            Assert.False(conn.FieldExist("cust", "n_ame"));
+            conn.Close();
+        }
+
+        [Fact]
+        public void ErrorsAreReported()
+        {
+            WriteCust();
+            TextWriter console = Console.Out;
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            try
+            {
+                SqlConn conn = new SqlConn { Mess = new MessLog() };
+                conn.ConnectionData = "Provider=vfpoledb;Data Source=" + Path.Combine(folder, "missing") + ";";
+                Assert.False(conn.dbConnect());
+                Assert.NotEqual("", conn.LastError);
+                Assert.StartsWith("dbConnect: ", log.ToString());
+
+                // With no provider the string is given SQL Server's, which is not here.
+                conn = new SqlConn { Mess = new MessLog() };
+                conn.ConnectionData = "Data Source=" + folder;
+                Assert.False(conn.dbConnect());
+                Assert.Contains("SQLOLEDB", conn.LastError);
+
+                SqlStmt stmt = Open(new SqlConn());
+                Assert.False(stmt.DoSQL("SELECT name FROM cust"));
+                Assert.NotEqual("", stmt.LastError);
+                Assert.False(stmt.DoSQL("SELECT * FROM nosuch"));
+                Assert.Contains("nosuch", stmt.LastError);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+        }
+
+        [Fact]
+        public void DtfetchFitsItsFormat()
+        {
+            DataTable dt = new DataTable();
+            dt.Columns.Add("at");
+            myDataRow r = new myDataRow(dt.Rows.Add("12/31/2020 1:05 PM"));
+            DateTime d;
+            Assert.True(r.dtfetch("at", "MM/dd/yyyy H:mm:ss", out d));
+            Assert.Equal(new DateTime(2020, 12, 31, 13, 5, 0), d);
+            r.DataRow = dt.Rows.Add("12/31/2020 13:05:07");
+            Assert.True(r.dtfetch("at", "MM/dd/yyyy h:mm tt", out d));
+            Assert.Equal(new DateTime(2020, 12, 31, 13, 5, 7), d);
+            r.DataRow = dt.Rows.Add("31.12.2020");
+            Assert.False(r.dtfetch("at", "MM/dd/yyyy", out d));
+            Assert.Equal(DateTime.MinValue, d);
+        }
+    }
+}
