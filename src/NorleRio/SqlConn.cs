@@ -391,11 +391,12 @@ namespace NorleRio {
 		}
 
 		/// <summary>
-		/// Every named lookup resolves to an empty string, so ConnectionData only gets a value from
-		/// a non-empty configString or a direct assignment.
+		/// The connection string that the application's configuration file holds under ConnectName;
+		/// a name it does not hold gives an empty string.
 		/// </summary>
 		private string GetConnectionString(string ConnectName) {
-			return string.Empty;
+			System.Configuration.ConnectionStringSettings cs = System.Configuration.ConfigurationManager.ConnectionStrings[ConnectName];
+			return cs == null ? string.Empty : cs.ConnectionString;
 		}
 		/// <summary>
 		/// Wraps an existing connection; ConnectionData stays empty, so GetUser finds no user.

@@ -129,6 +129,23 @@ namespace ZalreLor.Tests
         }
 
         [Fact]
+        public void ConnectsByAConfiguredName()
+        {
+            // App.config names "Tables" for the folder "named" in the working directory.
+            string named = Path.GetFullPath("named");
+            Directory.CreateDirectory(named);
+            Dbf.Write(named, "stores", "store_txt C 3", new object[] { "042" });
+            SqlStmt stmt = new SqlStmt("Tables");
+            Assert.True(stmt.DoSQL("SELECT * FROM stores"), stmt.LastError);
+            Assert.Equal("042", stmt.fetch("store_txt"));
+            stmt.Close();
+
+            stmt = new SqlStmt("NoSuchName");
+            Assert.False(stmt.DoSQL("SELECT * FROM stores"));
+            Assert.NotEqual("", stmt.LastError);
+        }
+
+        [Fact]
         public void ErrorsAreReported()
         {
             WriteCust();
