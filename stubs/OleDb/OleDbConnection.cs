@@ -75,7 +75,7 @@ namespace System.Data.OleDb {
 		}
 	}
 
-	// The stand-in only reads, so there is nothing to commit.
+	// Each statement writes its change to the table at once, so there is nothing to commit.
 	public class OleDbTransaction : IDisposable {
 		public void Commit() { }
 		public void Dispose() { }

@@ -110,6 +110,77 @@ namespace ZalreLor.Tests
             conn.Close();
         }
 
+        private string WriteKinds()
+        {
+            return Dbf.Write(folder, "kinds", "name C 5, qty N 5 1, ratio F 6 2, id I 4, weight B 8, cost Y 8, ok L 1, since D 8, stamp T 8, _NullFlags 0 1",
+                new object[] { "Smith", 1, 1, 1, 1.0, 1m, true, new DateTime(2020, 1, 1), new DateTime(2020, 1, 1), null },
+                new object[] { "Jones", 2, 2, 2, 2.0, 2m, true, new DateTime(2020, 1, 2), new DateTime(2020, 1, 2), null });
+        }
+
+        [Fact]
+        public void InsertUpdateAndDeleteWriteTheTable()
+        {
+            string path = WriteKinds();
+            SqlConn conn = new SqlConn();
+            SqlStmt stmt = Open(conn);
+            Assert.True(conn.dbConnect());
+            conn.StartTransaction();
+            // Every column but "ok", which stays blank.
+            Assert.True(stmt.DoSQL("INSERT INTO kinds (name, qty, ratio, id, weight, cost, since, stamp) VALUES (@N, @Q, @R, @I, @W, @C, @S, @T)",
+                new ArrayList { "@N", "Zo\u00eblle", "@Q", 12.5, "@R", -0.5, "@I", -7, "@W", 2.25, "@C", 12.3456m, "@S", new DateTime(2024, 3, 1), "@T", new DateTime(2023, 12, 31, 23, 59, 58) }), stmt.LastError);
+            Assert.Equal(1, stmt.RowsAffected);
+            // SET's markers come before WHERE's.
+            Assert.True(stmt.DoSQL("UPDATE kinds SET ok = @O, qty = @Q WHERE name = @N", new ArrayList { "@N", "SMITH", "@O", false, "@Q", DBNull.Value }), stmt.LastError);
+            Assert.Equal(1, stmt.RowsAffected);
+            Assert.True(stmt.DoSQL("DELETE FROM kinds WHERE id = @I", new ArrayList { "@I", 2 }), stmt.LastError);
+            Assert.Equal(1, stmt.RowsAffected);
+            Assert.False(stmt.DoSQL("DELETE FROM kinds WHERE name = @N", new ArrayList { "@N", "Brown" }));
+            Assert.Equal(0, stmt.RowsAffected);
+            Assert.Equal("", stmt.LastError);
+            conn.EndTransaction();
+
+            Assert.True(stmt.DoSQL("SELECT * FROM kinds"));
+            Assert.Equal("Smith", stmt.fetch("name"));
+            Assert.Equal(false, stmt.ofetch("ok"));
+            Assert.True(stmt.IsNull("qty"));
+            Assert.True(stmt.dbSkip());
+            Assert.Equal("Zo\u00ebll", stmt.fetch("name"));
+            Assert.Equal(12.5, stmt.dfetch("qty"));
+            Assert.Equal(-0.5, stmt.dfetch("ratio"));
+            Assert.Equal(-7, stmt.ifetch("id"));
+            Assert.Equal(2.25, stmt.dfetch("weight"));
+            Assert.Equal(12.3456m, stmt.ofetch("cost"));
+            Assert.True(stmt.IsNull("ok"));
+            Assert.Equal(new DateTime(2024, 3, 1), stmt.dtfetch("since"));
+            Assert.Equal(new DateTime(2023, 12, 31, 23, 59, 58), stmt.dtfetch("stamp"));
+            Assert.False(stmt.dbSkip());
+            conn.Close();
+
+            // Three records, the new one's _NullFlags zero, then the end-of-file byte.
+            byte[] bytes = File.ReadAllBytes(path);
+            Assert.Equal(3, BitConverter.ToInt32(bytes, 4));
+            Assert.Equal(new byte[] { 0, 0x1A }, new[] { bytes[bytes.Length - 2], bytes[bytes.Length - 1] });
+        }
+
+        [Fact]
+        public void FailedWritesLeaveTheTable()
+        {
+            string path = WriteKinds();
+            byte[] before = File.ReadAllBytes(path);
+            SqlStmt stmt = Open(new SqlConn());
+            stmt.Add("@Q", 12345);
+            Assert.False(stmt.DoSQL("UPDATE kinds SET qty = @Q"));
+            Assert.Contains("overflow", stmt.LastError);
+            stmt.Add("@X", 1);
+            Assert.False(stmt.DoSQL("INSERT INTO kinds (nosuch) VALUES (@X)"));
+            Assert.Contains("nosuch", stmt.LastError);
+            Assert.False(stmt.DoSQL("INSERT INTO kinds (name, id) VALUES (?, ?)"));
+            Assert.Contains("parameters", stmt.LastError);
+            Assert.False(stmt.DoSQL("DROP TABLE kinds"));
+            Assert.NotEqual("", stmt.LastError);
+            Assert.Equal(before, File.ReadAllBytes(path));
+        }
+
         [Fact]
         public void TableNamesAndColumns()
         {
