@@ -202,18 +202,34 @@ namespace ZalreLor.Tests
         [Fact]
         public void ConnectsByAConfiguredName()
         {
-            // App.config names "Tables" for the folder "named" in the working directory.
+            // App.config names "Tables" for the folder "named" in the working directory. Once a
+            // SOAP call has run in a domain, Mono's ConfigurationManager reads web.config there, so
+            // the names are read in a new domain with the test assembly's own config file.
             string named = Path.GetFullPath("named");
             Directory.CreateDirectory(named);
             Dbf.Write(named, "stores", "store_txt C 3", new object[] { "042" });
-            SqlStmt stmt = new SqlStmt("Tables");
-            Assert.True(stmt.DoSQL("SELECT * FROM stores"), stmt.LastError);
-            Assert.Equal("042", stmt.fetch("store_txt"));
-            stmt.Close();
+            AppDomain domain = AppDomain.CreateDomain("named", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(ReadByName);
+                Assert.Equal("042", domain.GetData("Tables"));
+                Assert.False(string.IsNullOrEmpty(domain.GetData("NoSuchName") as string));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
 
-            stmt = new SqlStmt("NoSuchName");
-            Assert.False(stmt.DoSQL("SELECT * FROM stores"));
-            Assert.NotEqual("", stmt.LastError);
+        // Each name's first store_txt, or its LastError.
+        private static void ReadByName()
+        {
+            foreach (string name in new[] { "Tables", "NoSuchName" })
+            {
+                SqlStmt stmt = new SqlStmt(name);
+                AppDomain.CurrentDomain.SetData(name, stmt.DoSQL("SELECT * FROM stores") ? stmt.fetch("store_txt") : stmt.LastError);
+                stmt.Close();
+            }
         }
 
         [Fact]
