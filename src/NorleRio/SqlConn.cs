@@ -35,13 +35,18 @@ namespace NorleRio {
 			}
 		}
 
-		public void EndTransaction() {
+		/// <summary>
+		/// False when the commit failed; LastError then holds why. The transaction is disposed
+		/// and dropped either way.
+		/// </summary>
+		public bool EndTransaction() {
+			bool result = true;
 			if (trans != null) {
-				// Commit and dispose share one try, so a failed commit is only logged and the
-				// transaction is still dropped below.
-				try { trans.Commit(); trans.Dispose(); } catch (Exception e) { if (Mess != null) Mess.Flush("EndTransaction: " + e.Message); }
+				try { trans.Commit(); } catch (Exception e) { result = false; LastError = e.Message; if (Mess != null) Mess.Flush("EndTransaction: " + e.Message); }
+				trans.Dispose();
 				trans = null;
 			}
+			return result;
 		}
 
 		public bool InTransaction() { return trans != null; }
@@ -109,13 +114,14 @@ namespace NorleRio {
 		}
 		
 		/// <summary>
-		/// Pending work is committed, then every owned statement is closed without touching the
-		/// list, which is cleared afterwards.
+		/// Pending work is committed, then the list is cleared and every statement it held is
+		/// closed, so a statement that closes its own connection finds none left to close.
 		/// </summary>
 		public void Close() {
 			EndTransaction();
-			foreach (SqlStmt ss in stmts) { if (ss != null) ss.Close(false); }
+			SqlStmt[] open = stmts.ToArray();
 			stmts.Clear();
+			foreach (SqlStmt ss in open) { if (ss != null) ss.Close(false); }
 			if (connDb != null) { connDb.Close(); connDb.Dispose(); connDb = null; }
 		}
 
@@ -255,11 +261,13 @@ namespace NorleRio {
 				string cname = view ? "Views" : "Tables";
 				string rname = string.Empty;
 				string[] rest = GetRestrictions(ref cname, owner, ref rname);
+				bool filter = false;
 				if (all || (rest.Length == 0)) dt = dbConnection.GetSchema(cname);
 				else {
 					dt = dbConnection.GetSchema(cname, rest);
-					// An empty restricted result triggers a second, unrestricted read.
-					if (dt.Rows.Count == 0) dt = dbConnection.GetSchema(cname); //Didn't work with Restriction, so get everything and filter later...
+					// An empty restricted result triggers a second, unrestricted read, whose rows
+					// are kept below only where the rname column holds the owner.
+					if (dt.Rows.Count == 0) { dt = dbConnection.GetSchema(cname); filter = owner.Length > 0; } //Didn't work with Restriction, so get everything and filter later...
 				}
 
 				string prefix;
@@ -273,6 +281,7 @@ namespace NorleRio {
 					string field = "TABLE_NAME";
 					bool ok = true;
 					if (!view) ok = r.sfetch("TABLE_TYPE").ToLower() != "view"; //When not SQL-Server, views come in list without an indication that they are a view
+					if (filter) ok = ok && (string.Compare(r.sfetch(rname), owner, true) == 0);
 					if (ok) names.Add(prefix + r.sfetch(field));
 				}
 				dt = null;

@@ -107,6 +107,7 @@ namespace NorleRio {
 					fParent.Mess.Flush("            " + Oops.Message);
 				}
 				LastError = Oops.Message;
+				SQLParams.Clear();
 				rdrClose();
 			}
 			return rdr;
@@ -170,10 +171,10 @@ namespace NorleRio {
 					// Cancelling before Close avoids reading through the remaining rows when the
 					// reader closes.
 					try { cmd.Cancel(); } catch { }
-					cmd = null;
 				}
 				if (!rdr.IsClosed) { try { rdr.Close(); } catch { } }
 				rdr = null;
+				if (cmd != null) { cmd.Dispose(); cmd = null; }
 			}
 			// The cached field names belong to the old reader and must be rebuilt for the next
 			// one.

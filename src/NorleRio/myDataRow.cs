@@ -94,11 +94,11 @@ namespace NorleRio {
 					if (!cm) {
 						t = " tt";
 						if (!result.Contains(t)) t = "tt";
-						result = result.Replace(t, string.Empty).Replace("h:", "H:");
+						result = result.Replace(t, string.Empty).Replace("hh:", "HH:").Replace("h:", "H:");
 					}
 				} else if (cm) {
 					result += " tt";
-					result = result.Replace("H:", "h:");
+					result = result.Replace("HH:", "hh:").Replace("H:", "h:");
 				}
 
 				int pc = CountChars(":", result);

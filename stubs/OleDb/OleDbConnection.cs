@@ -30,7 +30,7 @@ namespace System.Data.OleDb {
 		public void Close() { State = ConnectionState.Closed; }
 		public void Dispose() { Close(); }
 		public OleDbCommand CreateCommand() { return new OleDbCommand(this); }
-		public OleDbTransaction BeginTransaction(IsolationLevel isolationLevel) { return new OleDbTransaction(); }
+		public OleDbTransaction BeginTransaction(IsolationLevel isolationLevel) { return new OleDbTransaction(this); }
 
 		// The .dbf files of the folder, each one a table.
 		internal List<string> TableFiles() {
@@ -75,9 +75,12 @@ namespace System.Data.OleDb {
 		}
 	}
 
-	// Each statement writes its change to the table at once, so there is nothing to commit.
+	// Each statement writes its change to the table at once, so there is nothing to commit; the
+	// commit fails only once its connection has closed.
 	public class OleDbTransaction : IDisposable {
-		public void Commit() { }
+		private OleDbConnection conn;
+		internal OleDbTransaction(OleDbConnection connection) { conn = connection; }
+		public void Commit() { if (conn.State != ConnectionState.Open) throw new InvalidOperationException("This OleDbTransaction has completed; it is no longer usable."); }
 		public void Dispose() { }
 	}
 }

@@ -137,7 +137,7 @@ namespace ZalreLor.Tests
             Assert.False(stmt.DoSQL("DELETE FROM kinds WHERE name = @N", new ArrayList { "@N", "Brown" }));
             Assert.Equal(0, stmt.RowsAffected);
             Assert.Equal("", stmt.LastError);
-            conn.EndTransaction();
+            Assert.True(conn.EndTransaction());
 
             Assert.True(stmt.DoSQL("SELECT * FROM kinds"));
             Assert.Equal("Smith", stmt.fetch("name"));
@@ -154,6 +154,11 @@ namespace ZalreLor.Tests
             Assert.Equal(new DateTime(2024, 3, 1), stmt.dtfetch("since"));
             Assert.Equal(new DateTime(2023, 12, 31, 23, 59, 58), stmt.dtfetch("stamp"));
             Assert.False(stmt.dbSkip());
+            // A commit on a lost connection.
+            conn.StartTransaction();
+            conn.dbConnection.Close();
+            Assert.False(conn.EndTransaction());
+            Assert.Contains("OleDbTransaction", conn.LastError);
             conn.Close();
 
             // Three records, the new one's _NullFlags zero, then the end-of-file byte.
@@ -193,6 +198,7 @@ namespace ZalreLor.Tests
             string[] tables = conn.GetTableNames();
             Array.Sort(tables);
             Assert.Equal(new[] { "cust", "store" }, tables);
+            Assert.Empty(conn.GetTableNames("nobody"));
             Assert.Equal(new[] { "name", "qty", "price", "paid", "since" }, conn.FieldList("[dbo].[CUST]"));
             Assert.True(conn.FieldExist("cust", "SINCE"));
             Assert.False(conn.FieldExist("cust", "n_ame"));
@@ -213,6 +219,7 @@ namespace ZalreLor.Tests
             {
                 domain.DoCallBack(ReadByName);
                 Assert.Equal("042", domain.GetData("Tables"));
+                Assert.Equal(false, domain.GetData("Tables open"));
                 Assert.False(string.IsNullOrEmpty(domain.GetData("NoSuchName") as string));
             }
             finally
@@ -228,6 +235,9 @@ namespace ZalreLor.Tests
             {
                 SqlStmt stmt = new SqlStmt(name);
                 AppDomain.CurrentDomain.SetData(name, stmt.DoSQL("SELECT * FROM stores") ? stmt.fetch("store_txt") : stmt.LastError);
+                // Close(false) also closes the statement's own connection.
+                stmt.Close(false);
+                AppDomain.CurrentDomain.SetData(name + " open", stmt.Connected());
                 stmt.Close();
             }
         }
@@ -277,6 +287,12 @@ namespace ZalreLor.Tests
             r.DataRow = dt.Rows.Add("12/31/2020 13:05:07");
             Assert.True(r.dtfetch("at", "MM/dd/yyyy h:mm tt", out d));
             Assert.Equal(new DateTime(2020, 12, 31, 13, 5, 7), d);
+            // Two-letter hours change with AM/PM both ways.
+            Assert.True(r.dtfetch("at", "MM/dd/yyyy hh:mm:ss tt", out d));
+            Assert.Equal(new DateTime(2020, 12, 31, 13, 5, 7), d);
+            r.DataRow = dt.Rows.Add("12/31/2020 01:05 PM");
+            Assert.True(r.dtfetch("at", "MM/dd/yyyy HH:mm", out d));
+            Assert.Equal(new DateTime(2020, 12, 31, 13, 5, 0), d);
             r.DataRow = dt.Rows.Add("31.12.2020");
             Assert.False(r.dtfetch("at", "MM/dd/yyyy", out d));
             Assert.Equal(DateTime.MinValue, d);
