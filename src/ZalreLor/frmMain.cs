@@ -39,15 +39,15 @@ namespace ZalreLor
         private System.Windows.Forms.Label lblCollect;
         private System.Windows.Forms.TextBox txtPrepaidPath;
         private System.Windows.Forms.TextBox txtCollectPath;
-        private System.Windows.Forms.Button button1;
-        private System.Windows.Forms.Button button2;
+        private System.Windows.Forms.Button btnPrepaidPath;
+        private System.Windows.Forms.Button btnCollectPath;
         private System.Windows.Forms.OpenFileDialog openFileDialog1;
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.TextBox txtEmailPath;
-        private System.Windows.Forms.Button button3;
+        private System.Windows.Forms.Button btnEmailPath;
         private Label label5;
         private TextBox txtTrailerPath;
-        private Button button4;
+        private Button btnTrailerPath;
         /// <summary>
         /// Required designer variable.
         /// </summary>
@@ -623,7 +623,7 @@ namespace ZalreLor
             btnSend.Enabled = true;
         }
 
-        private void btnMessagePath_Click_1(object sender, System.EventArgs e)
+        private void btnMessagePath_Click(object sender, System.EventArgs e)
         {
             // FilterIndex is 1-based. Index 2 selects the "Text Files|*.txt" entry, and index 1
             // elsewhere selects "Dbase Files|*.dbf".
@@ -639,7 +639,7 @@ namespace ZalreLor
         /// Keeps the label in step with where the code in txtStore will be sent: a store number
         /// when checked, a location otherwise.
         /// </summary>
-        private void chkToStore_CheckedChanged_1(object sender, System.EventArgs e)
+        private void chkToStore_CheckedChanged(object sender, System.EventArgs e)
         {
             if (chkToStore.Checked)
                 lblStore.Text = "Store";
@@ -647,7 +647,7 @@ namespace ZalreLor
                 lblStore.Text = "Location";
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnPrepaidPath_Click(object sender, EventArgs e)
         {
             openFileDialog.FilterIndex = 1;
             openFileDialog.Title = "Select Prepaid File";
@@ -657,7 +657,7 @@ namespace ZalreLor
             }
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void btnCollectPath_Click(object sender, EventArgs e)
         {
             openFileDialog.FilterIndex = 1;
             openFileDialog.Title = "Select Collect File";
@@ -667,7 +667,7 @@ namespace ZalreLor
             }
         }
 
-        private void button3_Click_2(object sender, EventArgs e)
+        private void btnEmailPath_Click(object sender, EventArgs e)
         {
             openFileDialog.FilterIndex = 1;
             openFileDialog.Title = "Select Email List File";
@@ -677,7 +677,7 @@ namespace ZalreLor
             }
         }
 
-        private void button4_Click(object sender, EventArgs e)
+        private void btnTrailerPath_Click(object sender, EventArgs e)
         {
             openFileDialog.FilterIndex = 1;
             openFileDialog.Title = "Select Trailer File";
@@ -735,15 +735,15 @@ namespace ZalreLor
             this.lblCollect = new System.Windows.Forms.Label();
             this.txtPrepaidPath = new System.Windows.Forms.TextBox();
             this.txtCollectPath = new System.Windows.Forms.TextBox();
-            this.button1 = new System.Windows.Forms.Button();
-            this.button2 = new System.Windows.Forms.Button();
+            this.btnPrepaidPath = new System.Windows.Forms.Button();
+            this.btnCollectPath = new System.Windows.Forms.Button();
             this.openFileDialog1 = new System.Windows.Forms.OpenFileDialog();
             this.label1 = new System.Windows.Forms.Label();
             this.txtEmailPath = new System.Windows.Forms.TextBox();
-            this.button3 = new System.Windows.Forms.Button();
+            this.btnEmailPath = new System.Windows.Forms.Button();
             this.label5 = new System.Windows.Forms.Label();
             this.txtTrailerPath = new System.Windows.Forms.TextBox();
-            this.button4 = new System.Windows.Forms.Button();
+            this.btnTrailerPath = new System.Windows.Forms.Button();
             this.groupBox1.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -902,7 +902,7 @@ namespace ZalreLor
             this.chkToStore.TabIndex = 35;
             this.chkToStore.Text = "To Store?";
             this.chkToStore.UseVisualStyleBackColor = true;
-            this.chkToStore.CheckedChanged += new System.EventHandler(this.chkToStore_CheckedChanged_1);
+            this.chkToStore.CheckedChanged += new System.EventHandler(this.chkToStore_CheckedChanged);
             // 
             // btnMessagePath
             // 
@@ -912,7 +912,7 @@ namespace ZalreLor
             this.btnMessagePath.TabIndex = 27;
             this.btnMessagePath.Text = "...";
             this.btnMessagePath.UseVisualStyleBackColor = true;
-            this.btnMessagePath.Click += new System.EventHandler(this.btnMessagePath_Click_1);
+            this.btnMessagePath.Click += new System.EventHandler(this.btnMessagePath_Click);
             // 
             // txtMessagePath
             // 
@@ -962,25 +962,25 @@ namespace ZalreLor
             this.txtCollectPath.Size = new System.Drawing.Size(322, 20);
             this.txtCollectPath.TabIndex = 9;
             // 
-            // button1
+            // btnPrepaidPath
             // 
-            this.button1.Location = new System.Drawing.Point(432, 86);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(33, 20);
-            this.button1.TabIndex = 8;
-            this.button1.Text = "...";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.btnPrepaidPath.Location = new System.Drawing.Point(432, 86);
+            this.btnPrepaidPath.Name = "btnPrepaidPath";
+            this.btnPrepaidPath.Size = new System.Drawing.Size(33, 20);
+            this.btnPrepaidPath.TabIndex = 8;
+            this.btnPrepaidPath.Text = "...";
+            this.btnPrepaidPath.UseVisualStyleBackColor = true;
+            this.btnPrepaidPath.Click += new System.EventHandler(this.btnPrepaidPath_Click);
             // 
-            // button2
+            // btnCollectPath
             // 
-            this.button2.Location = new System.Drawing.Point(432, 122);
-            this.button2.Name = "button2";
-            this.button2.Size = new System.Drawing.Size(33, 20);
-            this.button2.TabIndex = 10;
-            this.button2.Text = "...";
-            this.button2.UseVisualStyleBackColor = true;
-            this.button2.Click += new System.EventHandler(this.button2_Click);
+            this.btnCollectPath.Location = new System.Drawing.Point(432, 122);
+            this.btnCollectPath.Name = "btnCollectPath";
+            this.btnCollectPath.Size = new System.Drawing.Size(33, 20);
+            this.btnCollectPath.TabIndex = 10;
+            this.btnCollectPath.Text = "...";
+            this.btnCollectPath.UseVisualStyleBackColor = true;
+            this.btnCollectPath.Click += new System.EventHandler(this.btnCollectPath_Click);
             // 
             // openFileDialog1
             // 
@@ -1002,15 +1002,15 @@ namespace ZalreLor
             this.txtEmailPath.Size = new System.Drawing.Size(322, 20);
             this.txtEmailPath.TabIndex = 42;
             // 
-            // button3
+            // btnEmailPath
             // 
-            this.button3.Location = new System.Drawing.Point(432, 158);
-            this.button3.Name = "button3";
-            this.button3.Size = new System.Drawing.Size(33, 20);
-            this.button3.TabIndex = 43;
-            this.button3.Text = "...";
-            this.button3.UseVisualStyleBackColor = true;
-            this.button3.Click += new System.EventHandler(this.button3_Click_2);
+            this.btnEmailPath.Location = new System.Drawing.Point(432, 158);
+            this.btnEmailPath.Name = "btnEmailPath";
+            this.btnEmailPath.Size = new System.Drawing.Size(33, 20);
+            this.btnEmailPath.TabIndex = 43;
+            this.btnEmailPath.Text = "...";
+            this.btnEmailPath.UseVisualStyleBackColor = true;
+            this.btnEmailPath.Click += new System.EventHandler(this.btnEmailPath_Click);
             // 
             // label5
             // 
@@ -1028,29 +1028,29 @@ namespace ZalreLor
             this.txtTrailerPath.Size = new System.Drawing.Size(322, 20);
             this.txtTrailerPath.TabIndex = 45;
             // 
-            // button4
+            // btnTrailerPath
             // 
-            this.button4.Location = new System.Drawing.Point(432, 300);
-            this.button4.Name = "button4";
-            this.button4.Size = new System.Drawing.Size(33, 20);
-            this.button4.TabIndex = 46;
-            this.button4.Text = "...";
-            this.button4.UseVisualStyleBackColor = true;
-            this.button4.Click += new System.EventHandler(this.button4_Click);
+            this.btnTrailerPath.Location = new System.Drawing.Point(432, 300);
+            this.btnTrailerPath.Name = "btnTrailerPath";
+            this.btnTrailerPath.Size = new System.Drawing.Size(33, 20);
+            this.btnTrailerPath.TabIndex = 46;
+            this.btnTrailerPath.Text = "...";
+            this.btnTrailerPath.UseVisualStyleBackColor = true;
+            this.btnTrailerPath.Click += new System.EventHandler(this.btnTrailerPath_Click);
             // 
             // frmMain
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(515, 546);
-            this.Controls.Add(this.button4);
+            this.Controls.Add(this.btnTrailerPath);
             this.Controls.Add(this.txtTrailerPath);
             this.Controls.Add(this.label5);
-            this.Controls.Add(this.button3);
+            this.Controls.Add(this.btnEmailPath);
             this.Controls.Add(this.txtEmailPath);
             this.Controls.Add(this.label1);
-            this.Controls.Add(this.button2);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.btnCollectPath);
+            this.Controls.Add(this.btnPrepaidPath);
             this.Controls.Add(this.txtCollectPath);
             this.Controls.Add(this.txtPrepaidPath);
             this.Controls.Add(this.lblCollect);

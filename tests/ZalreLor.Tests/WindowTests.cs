@@ -54,7 +54,7 @@ namespace ZalreLor.Tests
                 Assert.NotNull(window.Form.Icon);
                 foreach (string box in new[] { "txtCustPath", "txtStorePath", "txtPrepaidPath", "txtCollectPath", "txtEmailPath", "txtTrailerPath", "txtMessagePath", "txtFrom", "txtSubject", "txtStore" })
                     Assert.True(window.Get<TextBox>(box).Visible, box);
-                foreach (string button in new[] { "btnCust", "btnStorePath", "button1", "button2", "button3", "button4", "btnMessagePath" })
+                foreach (string button in new[] { "btnCust", "btnStorePath", "btnPrepaidPath", "btnCollectPath", "btnEmailPath", "btnTrailerPath", "btnMessagePath" })
                     Assert.Equal("...", window.Get<Button>(button).Text);
                 Assert.True(window.Get<Button>("btnSend").Enabled);
             }
