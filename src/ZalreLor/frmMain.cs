@@ -24,17 +24,17 @@ namespace ZalreLor
         private System.Windows.Forms.Button btnStorePath;
         private System.Windows.Forms.OpenFileDialog openFileDialog;
         private System.Windows.Forms.Button btnSend;
-        private System.Windows.Forms.GroupBox groupBox1;
-        private System.Windows.Forms.Label label4;
+        private System.Windows.Forms.GroupBox grpMessage;
+        private System.Windows.Forms.Label lblSubject;
         private System.Windows.Forms.TextBox txtSubject;
         private System.Windows.Forms.TextBox txtFrom;
-        private System.Windows.Forms.Label label3;
+        private System.Windows.Forms.Label lblFrom;
         private System.Windows.Forms.TextBox txtStore;
         private System.Windows.Forms.Label lblStore;
         private System.Windows.Forms.CheckBox chkToStore;
         private System.Windows.Forms.Button btnMessagePath;
         private System.Windows.Forms.TextBox txtMessagePath;
-        private System.Windows.Forms.Label label2;
+        private System.Windows.Forms.Label lblMessagePath;
         private System.Windows.Forms.Label lblPrepaid;
         private System.Windows.Forms.Label lblCollect;
         private System.Windows.Forms.TextBox txtPrepaidPath;
@@ -42,10 +42,10 @@ namespace ZalreLor
         private System.Windows.Forms.Button btnPrepaidPath;
         private System.Windows.Forms.Button btnCollectPath;
         private System.Windows.Forms.OpenFileDialog openFileDialog1;
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label lblEmail;
         private System.Windows.Forms.TextBox txtEmailPath;
         private System.Windows.Forms.Button btnEmailPath;
-        private Label label5;
+        private Label lblTrailer;
         private TextBox txtTrailerPath;
         private Button btnTrailerPath;
         /// <summary>
@@ -720,17 +720,17 @@ namespace ZalreLor
             this.btnStorePath = new System.Windows.Forms.Button();
             this.openFileDialog = new System.Windows.Forms.OpenFileDialog();
             this.btnSend = new System.Windows.Forms.Button();
-            this.groupBox1 = new System.Windows.Forms.GroupBox();
-            this.label4 = new System.Windows.Forms.Label();
+            this.grpMessage = new System.Windows.Forms.GroupBox();
+            this.lblSubject = new System.Windows.Forms.Label();
             this.txtSubject = new System.Windows.Forms.TextBox();
             this.txtFrom = new System.Windows.Forms.TextBox();
-            this.label3 = new System.Windows.Forms.Label();
+            this.lblFrom = new System.Windows.Forms.Label();
             this.txtStore = new System.Windows.Forms.TextBox();
             this.lblStore = new System.Windows.Forms.Label();
             this.chkToStore = new System.Windows.Forms.CheckBox();
             this.btnMessagePath = new System.Windows.Forms.Button();
             this.txtMessagePath = new System.Windows.Forms.TextBox();
-            this.label2 = new System.Windows.Forms.Label();
+            this.lblMessagePath = new System.Windows.Forms.Label();
             this.lblPrepaid = new System.Windows.Forms.Label();
             this.lblCollect = new System.Windows.Forms.Label();
             this.txtPrepaidPath = new System.Windows.Forms.TextBox();
@@ -738,13 +738,13 @@ namespace ZalreLor
             this.btnPrepaidPath = new System.Windows.Forms.Button();
             this.btnCollectPath = new System.Windows.Forms.Button();
             this.openFileDialog1 = new System.Windows.Forms.OpenFileDialog();
-            this.label1 = new System.Windows.Forms.Label();
+            this.lblEmail = new System.Windows.Forms.Label();
             this.txtEmailPath = new System.Windows.Forms.TextBox();
             this.btnEmailPath = new System.Windows.Forms.Button();
-            this.label5 = new System.Windows.Forms.Label();
+            this.lblTrailer = new System.Windows.Forms.Label();
             this.txtTrailerPath = new System.Windows.Forms.TextBox();
             this.btnTrailerPath = new System.Windows.Forms.Button();
-            this.groupBox1.SuspendLayout();
+            this.grpMessage.SuspendLayout();
             this.SuspendLayout();
             // 
             // lstStatus
@@ -826,33 +826,33 @@ namespace ZalreLor
             this.btnSend.UseVisualStyleBackColor = true;
             this.btnSend.Click += new System.EventHandler(this.btnSend_Click);
             // 
-            // groupBox1
+            // grpMessage
             // 
-            this.groupBox1.Controls.Add(this.label4);
-            this.groupBox1.Controls.Add(this.txtSubject);
-            this.groupBox1.Controls.Add(this.txtFrom);
-            this.groupBox1.Controls.Add(this.label3);
-            this.groupBox1.Controls.Add(this.txtStore);
-            this.groupBox1.Controls.Add(this.lblStore);
-            this.groupBox1.Controls.Add(this.chkToStore);
-            this.groupBox1.Controls.Add(this.btnMessagePath);
-            this.groupBox1.Controls.Add(this.txtMessagePath);
-            this.groupBox1.Controls.Add(this.label2);
-            this.groupBox1.Location = new System.Drawing.Point(12, 194);
-            this.groupBox1.Name = "groupBox1";
-            this.groupBox1.Size = new System.Drawing.Size(458, 100);
-            this.groupBox1.TabIndex = 11;
-            this.groupBox1.TabStop = false;
-            this.groupBox1.Text = " Text Messages ";
+            this.grpMessage.Controls.Add(this.lblSubject);
+            this.grpMessage.Controls.Add(this.txtSubject);
+            this.grpMessage.Controls.Add(this.txtFrom);
+            this.grpMessage.Controls.Add(this.lblFrom);
+            this.grpMessage.Controls.Add(this.txtStore);
+            this.grpMessage.Controls.Add(this.lblStore);
+            this.grpMessage.Controls.Add(this.chkToStore);
+            this.grpMessage.Controls.Add(this.btnMessagePath);
+            this.grpMessage.Controls.Add(this.txtMessagePath);
+            this.grpMessage.Controls.Add(this.lblMessagePath);
+            this.grpMessage.Location = new System.Drawing.Point(12, 194);
+            this.grpMessage.Name = "grpMessage";
+            this.grpMessage.Size = new System.Drawing.Size(458, 100);
+            this.grpMessage.TabIndex = 11;
+            this.grpMessage.TabStop = false;
+            this.grpMessage.Text = " Text Messages ";
             // 
-            // label4
+            // lblSubject
             // 
-            this.label4.AutoSize = true;
-            this.label4.Location = new System.Drawing.Point(197, 44);
-            this.label4.Name = "label4";
-            this.label4.Size = new System.Drawing.Size(43, 13);
-            this.label4.TabIndex = 34;
-            this.label4.Text = "Subject";
+            this.lblSubject.AutoSize = true;
+            this.lblSubject.Location = new System.Drawing.Point(197, 44);
+            this.lblSubject.Name = "lblSubject";
+            this.lblSubject.Size = new System.Drawing.Size(43, 13);
+            this.lblSubject.TabIndex = 34;
+            this.lblSubject.Text = "Subject";
             // 
             // txtSubject
             // 
@@ -868,14 +868,14 @@ namespace ZalreLor
             this.txtFrom.Size = new System.Drawing.Size(108, 20);
             this.txtFrom.TabIndex = 32;
             // 
-            // label3
+            // lblFrom
             // 
-            this.label3.AutoSize = true;
-            this.label3.Location = new System.Drawing.Point(39, 44);
-            this.label3.Name = "label3";
-            this.label3.Size = new System.Drawing.Size(30, 13);
-            this.label3.TabIndex = 31;
-            this.label3.Text = "From";
+            this.lblFrom.AutoSize = true;
+            this.lblFrom.Location = new System.Drawing.Point(39, 44);
+            this.lblFrom.Name = "lblFrom";
+            this.lblFrom.Size = new System.Drawing.Size(30, 13);
+            this.lblFrom.TabIndex = 31;
+            this.lblFrom.Text = "From";
             // 
             // txtStore
             // 
@@ -921,14 +921,14 @@ namespace ZalreLor
             this.txtMessagePath.Size = new System.Drawing.Size(322, 20);
             this.txtMessagePath.TabIndex = 26;
             // 
-            // label2
+            // lblMessagePath
             // 
-            this.label2.AutoSize = true;
-            this.label2.Location = new System.Drawing.Point(7, 22);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(69, 13);
-            this.label2.TabIndex = 25;
-            this.label2.Text = "Message File";
+            this.lblMessagePath.AutoSize = true;
+            this.lblMessagePath.Location = new System.Drawing.Point(7, 22);
+            this.lblMessagePath.Name = "lblMessagePath";
+            this.lblMessagePath.Size = new System.Drawing.Size(69, 13);
+            this.lblMessagePath.TabIndex = 25;
+            this.lblMessagePath.Text = "Message File";
             // 
             // lblPrepaid
             // 
@@ -986,14 +986,14 @@ namespace ZalreLor
             // 
             this.openFileDialog1.FileName = "openFileDialog1";
             // 
-            // label1
+            // lblEmail
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(30, 161);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(51, 13);
-            this.label1.TabIndex = 41;
-            this.label1.Text = "Email List";
+            this.lblEmail.AutoSize = true;
+            this.lblEmail.Location = new System.Drawing.Point(30, 161);
+            this.lblEmail.Name = "lblEmail";
+            this.lblEmail.Size = new System.Drawing.Size(51, 13);
+            this.lblEmail.TabIndex = 41;
+            this.lblEmail.Text = "Email List";
             // 
             // txtEmailPath
             // 
@@ -1012,14 +1012,14 @@ namespace ZalreLor
             this.btnEmailPath.UseVisualStyleBackColor = true;
             this.btnEmailPath.Click += new System.EventHandler(this.btnEmailPath_Click);
             // 
-            // label5
+            // lblTrailer
             // 
-            this.label5.AutoSize = true;
-            this.label5.Location = new System.Drawing.Point(33, 303);
-            this.label5.Name = "label5";
-            this.label5.Size = new System.Drawing.Size(55, 13);
-            this.label5.TabIndex = 44;
-            this.label5.Text = "Trailer File";
+            this.lblTrailer.AutoSize = true;
+            this.lblTrailer.Location = new System.Drawing.Point(33, 303);
+            this.lblTrailer.Name = "lblTrailer";
+            this.lblTrailer.Size = new System.Drawing.Size(55, 13);
+            this.lblTrailer.TabIndex = 44;
+            this.lblTrailer.Text = "Trailer File";
             // 
             // txtTrailerPath
             // 
@@ -1045,17 +1045,17 @@ namespace ZalreLor
             this.ClientSize = new System.Drawing.Size(515, 546);
             this.Controls.Add(this.btnTrailerPath);
             this.Controls.Add(this.txtTrailerPath);
-            this.Controls.Add(this.label5);
+            this.Controls.Add(this.lblTrailer);
             this.Controls.Add(this.btnEmailPath);
             this.Controls.Add(this.txtEmailPath);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.lblEmail);
             this.Controls.Add(this.btnCollectPath);
             this.Controls.Add(this.btnPrepaidPath);
             this.Controls.Add(this.txtCollectPath);
             this.Controls.Add(this.txtPrepaidPath);
             this.Controls.Add(this.lblCollect);
             this.Controls.Add(this.lblPrepaid);
-            this.Controls.Add(this.groupBox1);
+            this.Controls.Add(this.grpMessage);
             this.Controls.Add(this.btnSend);
             this.Controls.Add(this.btnStorePath);
             this.Controls.Add(this.btnCust);
@@ -1069,8 +1069,8 @@ namespace ZalreLor
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Zalnolor Upload Utility";
             this.Load += new System.EventHandler(this.frmMain_Load);
-            this.groupBox1.ResumeLayout(false);
-            this.groupBox1.PerformLayout();
+            this.grpMessage.ResumeLayout(false);
+            this.grpMessage.PerformLayout();
             this.ResumeLayout(false);
             this.PerformLayout();
         }
