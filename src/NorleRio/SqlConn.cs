@@ -278,11 +278,10 @@ namespace NorleRio {
 						prefix = r.sfetch(rname);
 						if (prefix.Length > 0) prefix += ".";
 					} else prefix = string.Empty;
-					string field = "TABLE_NAME";
 					bool ok = true;
 					if (!view) ok = r.sfetch("TABLE_TYPE").ToLower() != "view"; //When not SQL-Server, views come in list without an indication that they are a view
 					if (filter) ok = ok && (string.Compare(r.sfetch(rname), owner, true) == 0);
-					if (ok) names.Add(prefix + r.sfetch(field));
+					if (ok) names.Add(prefix + r.sfetch("TABLE_NAME"));
 				}
 				dt = null;
 			} catch {

@@ -69,7 +69,7 @@ namespace NorleRio {
 						n = ParamKeys.IndexOf(key.ToLower());
 						// Keys are matched ignoring case, and the spelling used in Add is kept so
 						// the lookup below finds the value.
-						while (n >= 0) { ParamKeys[n] = (string)de.Key; n = ParamKeys.IndexOf(key.ToLower(), n + 1); } //keep Format from SQLParams, at every position
+						while (n >= 0) { ParamKeys[n] = de.Key; n = ParamKeys.IndexOf(key.ToLower(), n + 1); } //keep Format from SQLParams, at every position
 					}
 				}
 				//Create statement and Execute it
