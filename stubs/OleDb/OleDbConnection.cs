@@ -50,8 +50,8 @@ namespace System.Data.OleDb {
 				dt.Columns.Add("CollectionName");
 				dt.Columns.Add("RestrictionName");
 				dt.Columns.Add("RestrictionNumber", typeof(int));
-				for (int i = 0; i < 4; i++) dt.Rows.Add("Tables", TablesColumns[i], i + 1);
-				for (int i = 0; i < 4; i++) dt.Rows.Add("Columns", ColumnsColumns[i], i + 1);
+				for (int i = 0; i < TablesColumns.Length; i++) dt.Rows.Add("Tables", TablesColumns[i], i + 1);
+				for (int i = 0; i < ColumnsColumns.Length; i++) dt.Rows.Add("Columns", ColumnsColumns[i], i + 1);
 				return dt;
 			}
 			if (!tables && string.Compare(collectionName, "Columns", true) != 0) throw new ArgumentException("The requested collection (" + collectionName + ") is not defined.");
@@ -65,7 +65,7 @@ namespace System.Data.OleDb {
 					for (int i = 0; i < names.Count; i++) dt.Rows.Add(null, null, table, names[i], i + 1);
 				}
 			}
-			for (int r = 0; r < restrictionValues.Length && r < 4; r++) {
+			for (int r = 0; r < restrictionValues.Length && r < TablesColumns.Length; r++) {
 				if (restrictionValues[r] == null) continue;
 				for (int i = dt.Rows.Count - 1; i >= 0; i--) {
 					if (string.Compare(dt.Rows[i][r] as string, restrictionValues[r], true) != 0) dt.Rows.RemoveAt(i);
